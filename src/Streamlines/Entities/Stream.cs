@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using CamBam.CAD;
+using CambamPlugin.UI;
 using Streamlines.Calculators;
 
 
@@ -84,6 +85,8 @@ namespace Streamlines.Entities
                     if (counter++ % 7 == 0)
                         pts.Add(currentPoint);
                 }
+                // Keep the point past the right edge.
+                pts.Add(currentPoint);
 
                 var simplified = DouglasPeuckerSimplify(pts, simplificationTolerance);
 
