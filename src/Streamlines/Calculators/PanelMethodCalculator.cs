@@ -85,8 +85,9 @@ namespace Streamlines.Calculators
                         if (j != i)
                             sum -= influence[i, j] * previous[j];
                     }
-                    change = Math.Max(change, Math.Abs(sum / influence[i, i] - Strength[i]));
-                    Strength[i] = sum / influence[i, i];
+                    double next = sum / influence[i, i];
+                    change = Math.Max(change, Math.Abs(next - Strength[i]));
+                    Strength[i] = next;
                 }
                 if (change < tolerance)
                     break;
