@@ -68,15 +68,9 @@ namespace CamBam.CAD
             activeLayer = Layers.Find(layer => layer.Name == name);
         }
 
-        /// <summary>
-        /// Puts the entity on the active layer; called from several threads at once.
-        /// </summary>
         public void Add(Entity entity)
         {
-            lock (Layers)
-            {
-                activeLayer.Entities.Add(entity);
-            }
+            activeLayer.Entities.Add(entity);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Streamlines.Entities
 
             dialog.UpdateProgress(60, "********************************");
             // Each index traces one streamline independently; shared state is touched only through
-            // the bag, the counter and the CAD file.
+            // the bag and the counter.
             Parallel.For(0, NumberOfStreamlines, i =>
             {
                 // Each thread produces the points of a specific streamline
@@ -98,8 +98,6 @@ namespace Streamlines.Entities
                 }
 
                 polylines.Add(polyline);
-                
-                ui.ActiveView.CADFile.Add(polyline);
 
                 // Update progress (throttled)
                 Interlocked.Increment(ref completedCount);
@@ -116,6 +114,10 @@ namespace Streamlines.Entities
                     });
                 }
             });
+            foreach (Polyline polyline in polylines)
+            {
+                ui.ActiveView.CADFile.Add(polyline);
+            }
             // Skips zoom and refresh after cancellation; lines already added stay in the drawing.
             if (dialog.Token.IsCancellationRequested)
             {
