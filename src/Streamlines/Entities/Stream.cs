@@ -65,11 +65,11 @@ namespace Streamlines.Entities
                 // Each thread produces the points of a specific streamline
                 List<Vector2D> pts = new List<Vector2D>();
                 
-                Vector2D currentPoint = nthStreamline(i);
+                Vector2D currentPoint = StreamlineStart(i);
                 int counter = 0;
                 // Loops until the point crosses the line through corners 1 and 2; a flow that
                 // never reaches it only stops when cancelled.
-                while (!IsInsideLimite(currentPoint))
+                while (!IsPastRightEdge(currentPoint))
                 {
                     // Checked every step so a long trace stops promptly; a cancelled line is
                     // dropped, not half drawn.
@@ -143,14 +143,14 @@ namespace Streamlines.Entities
             int firstIndex = 0;
             int lastIndex = points.Count - 1;
             
-            List<int> indexsToKeep = new List<int> { firstIndex, lastIndex };
+            List<int> indicesToKeep = new List<int> { firstIndex, lastIndex };
             
-            DouglasPeuckerRecursive(points, firstIndex, lastIndex, tolerance, indexsToKeep);
+            DouglasPeuckerRecursive(points, firstIndex, lastIndex, tolerance, indicesToKeep);
             
             // Sort indices and build simplified list
-            indexsToKeep.Sort();
+            indicesToKeep.Sort();
             List<Vector2D> simplified = new List<Vector2D>();
-            foreach (int idx in indexsToKeep)
+            foreach (int idx in indicesToKeep)
                 simplified.Add(points[idx]);
             
             return simplified;
@@ -161,7 +161,7 @@ namespace Streamlines.Entities
         /// </summary>
         private void DouglasPeuckerRecursive(List<Vector2D> points, 
             int firstIndex, int lastIndex, 
-            double tolerance, List<int> indexsToKeep)
+            double tolerance, List<int> indicesToKeep)
         {
             // Find point with maximum perpendicular distance
             double maxDistance = 0;
@@ -189,9 +189,9 @@ namespace Streamlines.Entities
             {
                 // Each index is added once, since the two halves share only maxIndex as an
                 // endpoint and never test it again.
-                indexsToKeep.Add(maxIndex);
-                DouglasPeuckerRecursive(points, firstIndex, maxIndex, tolerance, indexsToKeep);
-                DouglasPeuckerRecursive(points, maxIndex, lastIndex, tolerance, indexsToKeep);
+                indicesToKeep.Add(maxIndex);
+                DouglasPeuckerRecursive(points, firstIndex, maxIndex, tolerance, indicesToKeep);
+                DouglasPeuckerRecursive(points, maxIndex, lastIndex, tolerance, indicesToKeep);
             }
         }
 
@@ -218,17 +218,17 @@ namespace Streamlines.Entities
         #endregion
         
         #region StreamlineUtilities
-        private Vector2D nthStreamline(int OrderOfStreamline)
+        private Vector2D StreamlineStart(int OrderOfStreamline)
         {
-            Vector2D updownBranch = StreamlineBox[0];
+            Vector2D origin = StreamlineBox[0];
             // Spreads the starts along the left edge from corner 0 to corner 3; at least 3 lines
             // keeps the divisor nonzero.
-            Vector2D spacingBranch = (StreamlineBox[3] - updownBranch) / (NumberOfStreamlines - 1);
+            Vector2D spacing = (StreamlineBox[3] - origin) / (NumberOfStreamlines - 1);
             
-            return updownBranch + OrderOfStreamline * spacingBranch;
+            return origin + OrderOfStreamline * spacing;
         }
 
-        private bool IsInsideLimite(Vector2D point)
+        private bool IsPastRightEdge(Vector2D point)
         {
             // Sign of the 2D cross product: true once the point is on the far side of the right
             // edge.
