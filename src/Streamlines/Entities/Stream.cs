@@ -239,14 +239,13 @@ namespace Streamlines.Entities
 
         public bool StreamlineBoxParse(Polyline polyrectangle)
         {
-            Polyline[] polylines = new Polyline[1];
             if (polyrectangle.Tag != null)
             {
                 // The tag holds the streamline count; a non-numeric tag throws FormatException.
                 NumberOfStreamlines = int.Parse(polyrectangle.Tag);
                 if (NumberOfStreamlines > 0) StreamBoxCounter++;
                 if (NumberOfStreamlines < 3) NumberOfStreamlines = 3;
-                polylines = polyrectangle.ConvertToPolylines(true);
+                Polyline[] polylines = polyrectangle.ConvertToPolylines(true);
                 for (int i = 0; i < 4; i++)
                 {
                     StreamlineBox[i].X = polylines[0].Points[i].Point.X;
